@@ -8,7 +8,18 @@ namespace MetadataDiscovery
 {
     public class MyPropertyBag : DynamicObject
     {
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
+        public override bool TryGetMember(GetMemberBinder binder, out object result)
+        {
+            return Values.TryGetValue(binder.Name, out result);
+        }
+
+        public override bool TrySetMember(SetMemberBinder binder, object value)
+        {
+            Values[binder.Name] = value;
+            return true;
+        }
     }
 
     public class MyTypeDescriptorProvider : TypeDescriptionProvider
@@ -90,7 +101,7 @@ namespace MetadataDiscovery
         /// </summary>
         public PropertyDescriptorCollection GetProperties(System.Attribute[] attributes)
         {
-            throw new System.NotImplementedException();
+            return GetProperties();
         }
 
         public object GetPropertyOwner(PropertyDescriptor pd)
@@ -110,6 +121,56 @@ namespace MetadataDiscovery
         public MyMemberDescriptior(MemberDescriptor descr) : base(descr) { }
         public MyMemberDescriptior(MemberDescriptor oldMemberDescriptor, System.Attribute[] newAttributes) :
             base(oldMemberDescriptor, newAttributes) { }
+    }
+
+    /// <summary>
+    /// A property of a MyPropertyBag; its value is kept under its name in the bag.
+    /// </summary>
+    internal class MyPropDescriptor : PropertyDescriptor
+    {
+        public MyPropDescriptor(MemberDescriptor descr) : base(descr) { }
+
+        public override System.Type ComponentType
+        {
+            get { return typeof(MyPropertyBag); }
+        }
+
+        public override System.Type PropertyType
+        {
+            get { return typeof(object); }
+        }
+
+        public override bool IsReadOnly
+        {
+            get { return false; }
+        }
+
+        public override object GetValue(object component)
+        {
+            object value;
+            ((MyPropertyBag)component).Values.TryGetValue(Name, out value);
+            return value;
+        }
+
+        public override void SetValue(object component, object value)
+        {
+            ((MyPropertyBag)component).Values[Name] = value;
+        }
+
+        public override bool CanResetValue(object component)
+        {
+            return false;
+        }
+
+        public override void ResetValue(object component)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public override bool ShouldSerializeValue(object component)
+        {
+            return false;
+        }
     }
 
     public class TypeDescriptorModelValidationProvider : DataAnnotationsModelValidatorProvider
