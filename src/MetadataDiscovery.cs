@@ -28,8 +28,7 @@ namespace MetadataDiscovery
         {
             // A new descriptor is returned for every type and instance, so all of them report the
             // same class name and the single TestProp property.
-            ICustomTypeDescriptor td = new MyTypeDescriptor();
-            return td;
+            return new MyTypeDescriptor();
         }
 
     }
